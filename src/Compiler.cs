@@ -80,7 +80,7 @@ namespace Compiler {
     int idx = 0;
     Stack<Tree> stack;
     //	KEYWORDS : cannot use in app
-    string KEYWORDS = @"if|for|while|else|foreach|class|is|return|throw";
+    string KEYWORDS = @"if|for|while|else|foreach|class|is|return|throw|try|catch|in";
     string OP1 = @"+|-|!";
     string OP_INC = @"++|--";
     string OP2 = @"+|-|==|!=|<=|>=|<|>";
@@ -99,9 +99,7 @@ namespace Compiler {
     }
 
     public void error(string msg) {
-      // tokens[idx] here assumes idx is still in range; if parsing runs past the last token, this
-      // line throws an index exception before the message is shown.
-      IO.debug("Error : token[" + idx + "]=" + tokens[idx]);
+      IO.debug("Error : token[" + idx + "]=" + (idx < tokens.Count ? tokens[idx] : "<end of input>"));
       IO.debug("   " + msg);
       throw new Exception(msg);
     }
@@ -112,6 +110,7 @@ namespace Compiler {
       // bars stop partial matches, so "i" is not taken as part of "if".
       if ((@"|" + KEYWORDS + @"|").IndexOf(@"|" + token + @"|") >= 0) return token;
       if (token[0] == '"') return "string";
+      if (token[0] == '\'') return "char";
       if (Char.IsDigit(token[0])) return "number";
       if (Char.IsLetter(token[0])) return "id";
       return token;
@@ -138,7 +137,7 @@ namespace Compiler {
         return tokens[idx++];
       }
       else {
-        error("next token " + tokens[idx] + " is not in type:" + pTypes);
+        error("next token " + (idx < tokens.Count ? tokens[idx] : "<end of input>") + " is not in type:" + pTypes);
         return null;
       }
     }
@@ -172,9 +171,10 @@ namespace Compiler {
     public string getForwardTo(string pTypes) {
       string str = "";
       for (int i = idx; i < tokens.Count; i++) {
-        str += tokens[i];
-        // Only two word-like tokens in a row get a space between them, e.g. "int x = 1;" gives
-        // "int x=1;". parseBase relies on that space to tell a declaration from an expression.
+        str += types[i];
+        // Each token is written by its type, so a literal's own text cannot steer parseBase. Only two
+        // word-like tokens in a row get a space between them, e.g. "int x = 1;" gives "id id=number;".
+        // parseBase relies on that space to tell a declaration from an expression.
         if (i < tokens.Count - 1 && Char.IsLetter(types[i][0]) && Char.IsLetter(types[i + 1][0])) str += " ";
         if (STR.isFoundAt(types[i], pTypes)) break;
       }
@@ -218,6 +218,7 @@ namespace Compiler {
       else if (isNext("{")) parseBlock();
       else if (isNext("class")) parseClass();
       else if (isNext("return")) parseReturn();
+      else if (isNext("throw")) parseThrow();
       else {
         // Looks ahead to the first ';' or '{' without consuming anything, to choose a rule. For "a
         // = f(x);" the '=' comes before '(', so it is parsed as an assignment.
@@ -304,7 +305,8 @@ namespace Compiler {
       next("foreach"); next("(");
       next("id");
       next("in");
-      parseExp();
+      if (getForwardTo(")").IndexOf("..") >= 0) parseRange();
+      else parseExp();
       next(")");
       parseBase();
       pop("FOR_EACH");
@@ -376,33 +378,20 @@ namespace Compiler {
 
     public void parseExp() {
       push("EXP");
-      // A unary operator applies to the whole remaining expression, so "-a+b" is parsed as -(a+b).
-      if (isNext(OP1)) { next(OP1); parseExp(); }
-      else {
+      parseMexp();
+      while (isNext(OP2)) {
+        next(OP2);
         parseMexp();
-        while (isNext(OP2)) {
-          next(OP2);
-          parseMexp();
-        }
       }
       pop("EXP");
     }
 
     public void parseMexp() {
       push("MEXP");
-      // A parenthesised group takes the place of the whole multiplicative term, so no '*' or '/'
-      // is read after the ')'.
-      if (isNext("(")) {
-        next("(");
-        parseExp();
-        next(")");
-      }
-      else {
+      parseItem();
+      while (isNext(OP2_MUL)) {
+        next(OP2_MUL);
         parseItem();
-        while (isNext(OP2_MUL)) {
-          next(OP2_MUL);
-          parseItem();
-        }
       }
       pop("MEXP");
     }
@@ -418,7 +407,10 @@ namespace Compiler {
     public void parseList() {
       push("LIST");
       if (isNext("[")) {
-        while (!isNext("]")) { next("]"); parseItem(); }
+        next("[");
+        if (!isNext("]")) parseItem();
+        while (isNext(",")) { next(","); parseItem(); }
+        next("]");
       }
       pop("LIST");
     }
@@ -429,6 +421,9 @@ namespace Compiler {
       else if (isNext("string")) next("string");
       else if (isNext("char")) next("char");
       else if (isNext("[")) parseList();
+      // A parenthesised group and a unary operator stand where an item stands, so "-a+b" is (-a)+b.
+      else if (isNext("(")) { next("("); parseExp(); next(")"); }
+      else if (isNext(OP1)) { next(OP1); parseItem(); }
       else parseCalls();
       pop("ITEM");
     }
@@ -470,6 +465,14 @@ namespace Compiler {
       parseExpList();
       next(";");
       pop("RETURN");
+    }
+
+    public void parseThrow() {
+      push("THROW");
+      next("throw");
+      parseExp();
+      next(";");
+      pop("THROW");
     }
   }
 

@@ -19,6 +19,16 @@ namespace Compiler.Tests {
       return sw.ToString();
     }
 
+    // The first node of the given type, depth first.
+    static Tree find(Tree tree, string type) {
+      if (tree.type == type) return tree;
+      return tree.childs == null ? null : tree.childs.Select(t => find(t, type)).FirstOrDefault(t => t != null);
+    }
+
+    static string childTypes(Tree tree) {
+      return string.Join(" ", tree.childs.Select(t => t.type));
+    }
+
     [Fact]
     public void mainPrintsTreeAndCodeOfSample() {
       string path = Path.Combine(AppContext.BaseDirectory, "sample.c3");
@@ -57,6 +67,52 @@ namespace Compiler.Tests {
       string text = capture(() => Regexp.grep(path, @"(\w) = (\d+)", 2));
       File.Delete(path);
       Assert.Equal("=============grep(" + path + ",(\\w) = (\\d+),2)=============\n1\n22\n", text);
+    }
+
+    [Fact]
+    public void tryForeachAndThrowParse() {
+      string text = new C3Parser("try { a = 1; } catch (e) { b = 2; } foreach (x in list) { print(x); } throw e;").parse().ToString();
+      Assert.Contains("+TRY\n", text);
+      Assert.Contains("+catch\t = catch", text);
+      Assert.Contains("+FOR_EACH\n", text);
+      Assert.Contains("+in\t = in", text);
+      Assert.Contains("+THROW\n", text);
+    }
+
+    [Fact]
+    public void charListAndRangeParse() {
+      Tree tree = new C3Parser("c = 'a'; l = [1, 2, 3]; e = []; foreach (i in 1..10) print(i);").parse();
+      Assert.Contains("+char\t = 'a'", tree.ToString());
+      Assert.Equal("[ ITEM , ITEM , ITEM ]", childTypes(find(tree, "LIST")));
+      Assert.Equal("[ ]", childTypes(find(tree.childs[0].childs[2], "LIST")));
+      Assert.Equal("ITEM .. ITEM", childTypes(find(tree, "RANGE")));
+    }
+
+    [Fact]
+    public void groupAndUnarySignStandWhereAnItemStands() {
+      Tree group = find(new C3Parser("x = (a + b) * c;").parse(), "MEXP");
+      Assert.Equal("ITEM * ITEM", childTypes(group));
+      Assert.Equal("( EXP )", childTypes(group.childs[0]));
+      group = find(new C3Parser("x = a * (b + c);").parse(), "MEXP");
+      Assert.Equal("( EXP )", childTypes(group.childs[2]));
+      Tree sign = find(new C3Parser("x = -a + b;").parse(), "EXP");
+      Assert.Equal("MEXP + MEXP", childTypes(sign));
+      Assert.Equal("- ITEM", childTypes(sign.childs[0].childs[0]));
+    }
+
+    [Fact]
+    public void literalTextDoesNotSteerStatementRule() {
+      Tree tree = new C3Parser("print(\"hello world\"); print(\"a=b\");").parse();
+      Assert.Equal("EXP ;", childTypes(tree.childs[0].childs[0]));
+      Assert.Equal("EXP ;", childTypes(tree.childs[0].childs[1]));
+    }
+
+    [Fact]
+    public void syntaxErrorAtEndOfInputIsReported() {
+      Exception e = null;
+      string text = capture(() => e = Assert.Throws<Exception>(() => new C3Parser("x = 1").parse()));
+      Assert.Equal("next token <end of input> is not in type:;", e.Message);
+      Assert.Contains("Error : token[3]=<end of input>\n   next token <end of input> is not in type:;\n", text);
     }
   }
 }
