@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -43,7 +44,7 @@ namespace Compiler.Tests {
     public void scannerAndTokenToTypeSplitTokens() {
       string source = "if (x <= 10) s = \"a b\";";
       C3Parser parser = new C3Parser(source);
-      var tokens = RegexScanner.scan(source);
+      List<string> tokens = RegexScanner.scan(source);
       Assert.Equal(new[] { "if", "(", "x", "<=", "10", ")", "s", "=", "\"a b\"", ";" }, tokens);
       Assert.Equal(new[] { "if", "(", "id", "<=", "number", ")", "id", "=", "string", ";" }, tokens.Select(parser.tokenToType));
     }
