@@ -17,3 +17,5 @@ l = [1, 2, 3];
 foreach (i in 1..10) print(i);
 x = -a + (b + c) * d;
 print("hello world");
+int n = 5;
+for (int j = 0; j < n; j++) { n--; }

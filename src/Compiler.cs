@@ -191,8 +191,8 @@ namespace Compiler {
       parseBaseList();
       IO.debug("================= Parse Tree ===============");
       IO.debug(root.ToString());
-      // After a full parse, only the PROG root may remain on the stack.
-      if (stack.Count == 1) return stack.Pop();
+      // After a full parse, only the PROG root may remain on the stack, and every token is taken.
+      if (stack.Count == 1 && idx == tokens.Count) return stack.Pop();
       else {
         error("parse fail : stack.count = " + stack.Count);
         return null;
@@ -232,6 +232,7 @@ namespace Compiler {
           if (forward.IndexOf("(") >= 0) parseMethod();
           else parseObject();
         }
+        else if (forward.EndsWith("++;") || forward.EndsWith("--;")) { parseInc(); next(";"); }
         else { parseExp(); next(";"); }
       }
       pop("BASE");
@@ -357,8 +358,9 @@ namespace Compiler {
 
     public void parseMemberList() {
       push("MEMBER_LIST");
-      // An empty target list is allowed when '=' follows directly, as in a for header.
-      if (!isNext("=")) parseMember();
+      // An empty target list is allowed when '=' follows directly, as in a for header. A name after
+      // the first member makes it a typed declaration, as in "int x = 1".
+      if (!isNext("=")) { parseMember(); if (isNext("id")) next("id"); }
       while (isNext(",")) {
         next(","); parseMember();
       }
@@ -554,7 +556,6 @@ namespace Compiler {
 
     public void output(string str) {
       toCodeText.Append(str);
-      Console.Write(str);
     }
 
     public void push() { stack.Push(new StringBuilder()); }

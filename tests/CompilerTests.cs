@@ -53,6 +53,8 @@ namespace Compiler.Tests {
     public void syntaxErrorNamesTokenAndWantedType() {
       Exception e = Assert.Throws<Exception>(() => new C3Parser("a = 1 b = 2;").parse());
       Assert.Equal("next token b is not in type:;", e.Message);
+      // A stray '}' must not end the parse early and drop what follows it.
+      Assert.Throws<Exception>(() => new C3Parser("a = 1; } b = 2;").parse());
     }
 
     [Fact]
@@ -99,6 +101,19 @@ namespace Compiler.Tests {
       Tree sign = find(new C3Parser("x = -a + b;").parse(), "EXP");
       Assert.Equal("MEXP + MEXP", childTypes(sign));
       Assert.Equal("- ITEM", childTypes(sign.childs[0].childs[0]));
+    }
+
+    [Fact]
+    public void typedDeclarationParsesAlsoInForHeader() {
+      Tree tree = new C3Parser("int x = 1; for (int i = 0; i < x; i++) y = i;").parse();
+      Assert.Equal("MEMBER id", childTypes(find(tree, "MEMBER_LIST")));
+      Assert.Equal("MEMBER id", childTypes(find(find(tree, "FOR"), "MEMBER_LIST")));
+    }
+
+    [Fact]
+    public void incrementStatementParses() {
+      Tree tree = new C3Parser("while (x < 3) { x++; }").parse();
+      Assert.Equal("MEMBER ++", childTypes(find(tree, "INC")));
     }
 
     [Fact]
