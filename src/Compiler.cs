@@ -28,11 +28,9 @@ namespace Compiler {
     public static List<string> matches(string text, string pattern, int groupId) {
       List<string> matches = new List<string>();
       Match m = Regex.Match(text, pattern);
-      int matchNum = 0;
       while (m.Success) {
         matches.Add(m.Groups[groupId].Value);
         m = m.NextMatch();
-        matchNum++;
       }
       return matches;
     }
