@@ -179,7 +179,7 @@ namespace Compiler {
       return str;
     }
 
-    //********************parse(recursive desending algorithm)************************
+    //********************parse(recursive descent algorithm)************************
 
     public Tree parse() {
       IO.debug("================= Parse Begin =================");
